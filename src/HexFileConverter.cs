@@ -523,6 +523,9 @@ class HexFileConverter
             // Drops the last five characters of the name. A name shorter than five throws
             // ArgumentOutOfRangeException.
             str_cutting = Cut_Line(ref file_only, file_only.Length - 5, 5);
+            // The name that is opened loses the trailing blanks of Program's join, as Windows
+            // drops them when it opens a path.
+            input_filename = input_filename.TrimEnd();
 
         }
         else                                        //コマンド実行されていなかった場合
@@ -977,9 +980,6 @@ class HexFileConverter
                                         start_addr2 = work;
 
                                         var tmp = enc.GetBytes(start_addr2);       //スタートアドレスの変数をバイナリ化
-                                        bw.Write(tmp);
-
-                                        tmp = enc.GetBytes(start_addr);
                                         bw.Write(tmp);
 
                                         bw.Write(END_stroke);           //バイナリに書き込む

@@ -4,7 +4,8 @@ namespace ConsoleApplication1
 {
     /// <summary>
     /// Reads the firmware path from the arguments and creates the next free numbered working folder
-    /// under the temp directory. It passes both to BR, then prints the folder path.
+    /// under the temp directory. It passes both to HexFileConverter.ConvertHexToBinary, then prints
+    /// the folder path.
     /// </summary>
     static class Program
     {
@@ -22,7 +23,7 @@ namespace ConsoleApplication1
             int count = 47;
             int mem_size = 0;
 
-            Class1 f1 = new Class1();
+            HexFileConverter f1 = new HexFileConverter();
             Mem_Map mem_map = new Mem_Map(mem_size);
 
             string folder_name = "";
@@ -145,9 +146,9 @@ namespace ConsoleApplication1
                 }
             }
 
-            // Both values go by reference, so the folder path printed below is whatever BR leaves
-            // in folder_name.
-            f1.BR(ref file_name, ref folder_name);
+            // Both values go by reference, so the folder path printed below is whatever
+            // ConvertHexToBinary leaves in folder_name.
+            f1.ConvertHexToBinary(ref file_name, ref folder_name);
             file_name = "";
             mem_map.InitAllMemBlock();
 
