@@ -398,10 +398,9 @@ class HexFileConverter
 
                                     for_write_data = false;
                                     sRead = sRead.Substring(1, D_REC_DATA_NUM_SIZE); //レコード長を切り取り
-                                    BigToSmall(ref sRead);          //10進表記に変換
-                                    // int1 is the length read as decimal after BigToSmall.
-                                    // now_size grows by int1, while binary_block_size grows by the
-                                    // hex-parsed b_cnt.
+                                    sRead = Convert.ToInt32(sRead, 16).ToString();          //10進表記に変換
+                                    // int1 is the record length, so now_size grows by the same
+                                    // count as binary_block_size through b_cnt.
                                     int int1 = Convert.ToInt32(sRead);  //数値化
                                     b_cnt = 0x00000000;                 //変数初期化
 
@@ -571,7 +570,7 @@ class HexFileConverter
 
         //チェックサム計算用バイナリファイル：作成
         string firmcheck_bin = TempPath + "FirmCheck.bin";
-        fs1 = new FileStream(firmcheck_bin, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+        fs1 = new FileStream(firmcheck_bin, FileMode.Create, FileAccess.ReadWrite);
         fs1.Close();
         bw1 = new BinaryWriter(File.Open(firmcheck_bin, FileMode.OpenOrCreate, FileAccess.Write));
 
@@ -1099,6 +1098,7 @@ class HexFileConverter
         fs.Close();
         sr.Close();
         fs3.Close();
+        bw1.Close();
 
         // True after the closing line. If the file ends without one, this is the last record's
         // Analysis_FileDataRecord result.
@@ -1338,7 +1338,7 @@ class HexFileConverter
     {
 
         // Needs at least two characters. "0A".."0F" give "10".."15", and a leading '1' gives "16".
-        // Other input, such as "08", comes back unchanged and the caller reads it as decimal.
+        // Other input, such as "08", comes back unchanged.
         char[] number = a.ToCharArray();
 
         byte a_0 = Convert.ToByte(number[0]);

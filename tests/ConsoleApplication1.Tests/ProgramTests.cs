@@ -107,8 +107,11 @@ public class ProgramTests : IDisposable
         Assert.Equal(expected, File.ReadAllBytes(Path.Combine(Folder("f000"), "binary_firmware.bin")));
         Assert.Equal("!P1234\r\n%I5678\r\n@14A3\r\n", File.ReadAllText(Path.Combine(Folder("f000"), "FirmCheck.bin")));
 
+        // The same bytes as one 32-byte record in lower-case hex.
+        hex = WriteHex("!P1234", "%I5678", ":020000040800f2", ":20000000" + string.Concat(Bytes(0, 0x20).Select(x => x.ToString("x2"))) + "f0",
+            DATA_20_27, ST_LINEAR, END_RECORD, "$END");
         Assert.Equal(Path.Combine(temp, "Zalnodor.KPT-100") + @"\f001\", Run(hex));
-        Assert.True(File.Exists(Path.Combine(Folder("f001"), "binary_firmware.bin")));
+        Assert.Equal(expected, File.ReadAllBytes(Path.Combine(Folder("f001"), "binary_firmware.bin")));
     }
 
     [Fact]
