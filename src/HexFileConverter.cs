@@ -398,10 +398,9 @@ class HexFileConverter
 
                                     for_write_data = false;
                                     sRead = sRead.Substring(1, D_REC_DATA_NUM_SIZE); //レコード長を切り取り
-                                    sRead = Convert.ToInt32(sRead, 16).ToString();          //10進表記に変換
                                     // int1 is the record length, so now_size grows by the same
                                     // count as binary_block_size through b_cnt.
-                                    int int1 = Convert.ToInt32(sRead);  //数値化
+                                    int int1 = Convert.ToInt32(sRead, 16);  //数値化
                                     b_cnt = 0x00000000;                 //変数初期化
 
                                     //今回書き込むサイズ
