@@ -130,9 +130,9 @@ class HexFileConverter
         //計算する
         try
         {
-            str_offset = addr_record.Substring(8, 4);       //変換して格納
-            pre_ptr = Convert.ToUInt32(str_offset, 16);     //アドレスオフセット
-            g_offset = g_offset_upper + (pre_ptr << 4);      //処理上のアドレスオフセットの値
+            str_offset = addr_record.Substring(D_REC_DATA_SEG_ADDR_POS, D_REC_DATA_ADDR_SIZE);       //変換して格納
+            pre_ptr = Convert.ToUInt32(str_offset, D_CHANGE_HEX_VALUE);     //アドレスオフセット
+            g_offset = g_offset_upper + (pre_ptr << D_BIT_SHIFT_4);      //処理上のアドレスオフセットの値
         }
         catch (Exception ex)                        //エラー発生時
         {
@@ -156,9 +156,9 @@ class HexFileConverter
         //計算する
         try
         {
-            str_offset_upper = addr_record.Substring(8, 4);         //コロンなど抜いたレコードリストからフィルターで撮る
-            pre_ptr = Convert.ToUInt32(str_offset_upper, 16);       //16進数から数値に変換して格納
-            g_offset = pre_ptr << 16;                               //シフト演算 16bit上にあげる
+            str_offset_upper = addr_record.Substring(D_REC_DATA_DATA_POS, D_REC_DATA_ADDR_SIZE);         //コロンなど抜いたレコードリストからフィルターで撮る
+            pre_ptr = Convert.ToUInt32(str_offset_upper, D_CHANGE_HEX_VALUE);       //16進数から数値に変換して格納
+            g_offset = pre_ptr << D_BIT_SHIFT_16;                               //シフト演算 16bit上にあげる
             g_offset_upper = g_offset;                              //記録を取る
         }
         catch (Exception ex)
@@ -173,16 +173,15 @@ class HexFileConverter
     //起動アドレスレコード格納関数
     private bool Hex_StLinearAddr_Func(ref string addr_record)
     {
-        // Type 05 record. Eight hex digits at position 8 go to g_now_addr, and D_BIT_SHIFT_16
-        // serves only as the radix here.
+        // Type 05 record. Eight hex digits at position 8 go to g_now_addr.
         string st_addr = "";    //ストリングアドレスを格納
         bool ret_result = true;     //リニア起動アドレスの値セット成功 & 失敗を判別
 
         //計算する
         try
         {
-            st_addr = addr_record.Substring(8, D_REC_DATA_ST_ADDR_SIZE);
-            g_now_addr = Convert.ToUInt32(st_addr, D_BIT_SHIFT_16);
+            st_addr = addr_record.Substring(D_REC_DATA_DATA_POS, D_REC_DATA_ST_ADDR_SIZE);
+            g_now_addr = Convert.ToUInt32(st_addr, D_CHANGE_HEX_VALUE);
         }
         catch (Exception ex)
         {
@@ -278,9 +277,9 @@ class HexFileConverter
         //計算する
         try
         {
-            str_offset = addr_record.Substring(8, 4);       //変換して格納
-            pre_ptr = Convert.ToUInt32(str_offset, 16);     //アドレスオフセット
-            g_offset = g_offset_upper + (pre_ptr << 4);      //処理上のアドレスオフセットの値
+            str_offset = addr_record.Substring(D_REC_DATA_SEG_ADDR_POS, D_REC_DATA_ADDR_SIZE);       //変換して格納
+            pre_ptr = Convert.ToUInt32(str_offset, D_CHANGE_HEX_VALUE);     //アドレスオフセット
+            g_offset = g_offset_upper + (pre_ptr << D_BIT_SHIFT_4);      //処理上のアドレスオフセットの値
         }
         catch (Exception ex)                        //エラー発生時
         {
@@ -400,7 +399,7 @@ class HexFileConverter
                                     sRead = sRead.Substring(1, D_REC_DATA_NUM_SIZE); //レコード長を切り取り
                                     // int1 is the record length, so now_size grows by the same
                                     // count as binary_block_size through b_cnt.
-                                    int int1 = Convert.ToInt32(sRead, 16);  //数値化
+                                    int int1 = Convert.ToInt32(sRead, D_CHANGE_HEX_VALUE);  //数値化
                                     b_cnt = 0x00000000;                 //変数初期化
 
                                     //今回書き込むサイズ
@@ -728,7 +727,7 @@ class HexFileConverter
                                             // Status 3 marks the block as written.
                                             // ReSet_MemBlockInfo turns it back to 2 once the whole
                                             // file is done.
-                                            g_mem_work.SetUseStatus(g_now_memmap_block, 3);
+                                            g_mem_work.SetUseStatus(g_now_memmap_block, Mem_Map.D_MEMMAP_USE_COMP);
                                             g_now_memmap_block++;
                                             bw.Write(END2);
                                             data_end_record = false;
@@ -820,7 +819,7 @@ class HexFileConverter
                                             Set_Change_Binary(str_data, ref iAddrNum, TmpAddr);
 
                                             str_addr_work = str_addr;
-                                            string start_str = Convert.ToString((long)str_addr_work, 16);
+                                            string start_str = Convert.ToString((long)str_addr_work, D_CHANGE_HEX_VALUE);
                                             start_addr = start_str;
                                             linear_flg = false;
 
@@ -932,7 +931,7 @@ class HexFileConverter
                                         Set_Change_Binary(str_data, ref num, TmpAddr);
 
                                         tmp_cnt = str_addr;
-                                        string start_str = Convert.ToString((long)tmp_cnt, 16);
+                                        string start_str = Convert.ToString((long)tmp_cnt, D_CHANGE_HEX_VALUE);
                                         start_addr = start_str;        //バイナリの先頭数値部分を変換して格納
                                         dat_length = "";
 
@@ -1038,7 +1037,7 @@ class HexFileConverter
                                         CheckSum += b[i];                   //合計値格納
                                     }
                                     //サイクル計算値が16進数では四桁
-                                    string str_sum = Convert.ToString(CheckSum, 16);
+                                    string str_sum = Convert.ToString(CheckSum, D_CHANGE_HEX_VALUE);
 
                                     // Pads to four digits, so 0x2a5 gives "02a5". SmallToBig
                                     // updates str_a through ref, which yields "02A5".
@@ -1135,9 +1134,9 @@ class HexFileConverter
             {
                 //取得
                 sTemp = data_record.Substring(0, 2);                    //長さ
-                iTemp = Convert.ToByte(sTemp, 16);
+                iTemp = Convert.ToByte(sTemp, D_CHANGE_HEX_VALUE);
                 sTemp = data_record.Substring(2, 4);                    //アドレス
-                addr = Convert.ToUInt32(sTemp, 16);
+                addr = Convert.ToUInt32(sTemp, D_CHANGE_HEX_VALUE);
                 // Example: g_offset 0x08000000 with "1230" gives 0x08001230.
                 addr += (uint)g_offset;
 
@@ -1153,12 +1152,12 @@ class HexFileConverter
 
 
                 //データを取得
-                byte i = 8;         //前半8バイトの部分を飛ばして後半をとる
+                byte i = D_REC_DATA_DATA_POS;         //前半8バイトの部分を飛ばして後半をとる
                 // i is a byte. The largest index reached is 8 + 2 * 64 = 136.
                 for (int j = 0; j < iTemp; j++)     //アドレスを１バイトずつ取る
                 {
                     sTemp = data_record.Substring((int)i, 2);        //データがある部分から取っていく                
-                    iData[j] = (byte)Convert.ToUInt32(sTemp, 16);    //iDataに格納
+                    iData[j] = (byte)Convert.ToUInt32(sTemp, D_CHANGE_HEX_VALUE);    //iDataに格納
                     i += 2;
                 }
 
@@ -1167,14 +1166,14 @@ class HexFileConverter
                 if (for_write_data && (data_record.Substring(6, 2) != D_HEX_RECORD_ADDR))
                 {
                     //未使用の場合は最初に書く
-                    if (g_mem_work.GetUseStatus(g_now_memmap_block) == 0)     //初期ステータス
+                    if (g_mem_work.GetUseStatus(g_now_memmap_block) == Mem_Map.D_MEMMAP_UNUSE)     //初期ステータス
                     {
 
                         //メモリ情報登録
                         g_mem_work.SetStartAddress(g_now_memmap_block, addr);
                         // Status 0 means the block is unused. Its first data sets the start
                         // address and allocates the area, and the status becomes 1.
-                        g_mem_work.SetUseStatus(g_now_memmap_block, 1);
+                        g_mem_work.SetUseStatus(g_now_memmap_block, Mem_Map.D_MEMMAP_WR);
                         g_mem_work.MakeMemMapArea(g_now_memmap_block);
                     }
 
@@ -1209,7 +1208,7 @@ class HexFileConverter
         else
         {
             sTemp = data_record.Substring(0, 2);        //切る
-            iTemp = Convert.ToByte(sTemp, 16);          //数値を変換して格納
+            iTemp = Convert.ToByte(sTemp, D_CHANGE_HEX_VALUE);          //数値を変換して格納
             total_size += (uint)iTemp;
         }
         return ret_status;
@@ -1323,9 +1322,9 @@ class HexFileConverter
 
 
         //状態が一回放り込んだあと
-        if (1 == g_mem_work.GetUseStatus(g_now_memmap_block))
+        if (Mem_Map.D_MEMMAP_WR == g_mem_work.GetUseStatus(g_now_memmap_block))
         {
-            g_mem_work.SetUseStatus(g_now_memmap_block, 2);
+            g_mem_work.SetUseStatus(g_now_memmap_block, Mem_Map.D_MEMMAP_STG);
         }
 
         return true;
@@ -1402,7 +1401,7 @@ class HexFileConverter
     private string UIntToStr(uint a)
     {
         // コンバート
-        string strReal_time = Convert.ToString(a, 16);
+        string strReal_time = Convert.ToString(a, D_CHANGE_HEX_VALUE);
 
         // Lower-case hex without leading zeros, so 416 gives "1a0".
         return strReal_time;
@@ -1428,9 +1427,9 @@ class HexFileConverter
 
         for (int cnt = 0; cnt < g_mem_block_num; cnt++)
         {
-            if (3 == g_mem_work.GetUseStatus(cnt))
+            if (Mem_Map.D_MEMMAP_USE_COMP == g_mem_work.GetUseStatus(cnt))
             {
-                g_mem_work.SetUseStatus(cnt, 2);
+                g_mem_work.SetUseStatus(cnt, Mem_Map.D_MEMMAP_STG);
             }
         }
     }
@@ -1451,9 +1450,9 @@ class HexFileConverter
         switch (err)
         {
             case 1: strMessage = "BinaryData Output Error."; break;
-            case 2: strMessage = "Address is Wrong or Break Buffer."; break;
-            case 3: strMessage = "FileName is Wrong."; break;
-            case 4: strMessage = "Data length is Wrong."; break;
+            case ERR_BUFF: strMessage = "Address is Wrong or Break Buffer."; break;
+            case ERR_NAME: strMessage = "FileName is Wrong."; break;
+            case ERR_LENGTH: strMessage = "Data length is Wrong."; break;
             default: strMessage = "Error"; break;
         }
         Console.Write(strMessage);

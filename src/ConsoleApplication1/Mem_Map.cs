@@ -71,7 +71,7 @@ namespace ConsoleApplication1
                 g_mem_block[blk].start_addr = 0;  // 先頭アドレス格納位置
                 g_mem_block[blk].stg_size = 0;    // 格納領域のサイズ
                 g_mem_block[blk].stg_size_1k = 0; // 格納領域の1Kバイト単位のサイズ
-                g_mem_block[blk].use_state = 0;   // 使用状態
+                g_mem_block[blk].use_state = D_MEMMAP_UNUSE;   // 使用状態
 
                 if (g_mem_block[blk].mem != null)
                 {
