@@ -311,9 +311,6 @@ class HexFileConverter
         StreamReader sr = new StreamReader(fs);
 
         //メモリ情報初期化
-        Mem_Map MemMap_1 = new Mem_Map(g_mem_block_num);
-
-
         g_mem_boot = new Mem_Map(g_mem_block_num);
         g_mem_firm = new Mem_Map(g_mem_block_num);
 
@@ -511,8 +508,7 @@ class HexFileConverter
             rec_result = false;
 
             //ファイル名処理
-            pasent_data = file_name;
-            input_filename = pasent_data;
+            input_filename = file_name;
 
             //出力ファイル名（予定）から拡張子を抜いたものを格納
             string file_only = Path.GetFileName(input_filename);
@@ -537,8 +533,7 @@ class HexFileConverter
             F_name = str_cutting;
 
             //読み込む予定のファイル名を格納
-            pasent_data = str_cutting + ".HEX";
-            input_filename = pasent_data;
+            input_filename = str_cutting + ".HEX";
 
         }
         //ファイルの読み込み
@@ -779,11 +774,9 @@ class HexFileConverter
                                         // block at address + g_offset.
                                         if (for_write_data)
                                         {
-                                            string str_num = pasent_data;
-
                                             TmpAddr = 0x00000001;
                                             uint sum_num = 0x00000000;
-                                            Set_Change_Binary(str_num, ref sum_num, TmpAddr);
+                                            Set_Change_Binary(pasent_data, ref sum_num, TmpAddr);
 
                                             Cut_Line(ref pasent_data, 0, D_REC_DATA_SEG_ADDR_POS);
                                         }
@@ -801,26 +794,21 @@ class HexFileConverter
                                         {
                                             AddrSpaceFlag = 0x00000001;
                                             uint str_addr_work = g_offset_upper;
-                                            string i_str_addr = chk_data;
                                             // for_write_data is false here, so this call only adds
-                                            // the record length to str_addr_work, which is then
-                                            // reset.
-                                            Set_Change_Binary(i_str_addr, ref str_addr_work, AddrSpaceFlag);
-                                            str_addr_work = 0x00;
+                                            // the record length to str_addr_work, which is not
+                                            // used.
+                                            Set_Change_Binary(chk_data, ref str_addr_work, AddrSpaceFlag);
 
                                             str = sr.ReadLine();
                                             // Only the ':' is stripped. The checksum digits remain
                                             // but are never read, since Set_Change_Binary takes
                                             // just LL data bytes from position 8.
                                             pasent_data = Cut_Line(ref str, 0, 1);
-                                            string str_data = pasent_data;
                                             TmpAddr = 0x00000001;
                                             for_write_data = true;
-                                            Set_Change_Binary(str_data, ref iAddrNum, TmpAddr);
+                                            Set_Change_Binary(pasent_data, ref iAddrNum, TmpAddr);
 
-                                            str_addr_work = str_addr;
-                                            string start_str = Convert.ToString((long)str_addr_work, D_CHANGE_HEX_VALUE);
-                                            start_addr = start_str;
+                                            start_addr = Convert.ToString(str_addr, D_CHANGE_HEX_VALUE);
                                             linear_flg = false;
 
                                         }
@@ -914,25 +902,20 @@ class HexFileConverter
                                         // Set_Change_Binary with whatever for_write_data its type
                                         // set. The next line is then read here, stripped of ':'
                                         // and checksum, and stored as data.
-                                        uint tmp_cnt = g_offset_upper;
-                                        string data_record = pasent_data;
                                         TmpAddr = 0x00000001;
                                         iAddrNum = 0x00;
-                                        Set_Change_Binary(data_record, ref iAddrNum, TmpAddr);
+                                        Set_Change_Binary(pasent_data, ref iAddrNum, TmpAddr);
 
                                         str = sr.ReadLine();
                                         pasent_data = Cut_Line(ref str, 0, 1);
 
-                                        string test_name = Cut_Line(ref pasent_data, pasent_data.Length - 2, 2);
-                                        string str_data = pasent_data;
+                                        Cut_Line(ref pasent_data, pasent_data.Length - 2, 2);
                                         TmpAddr = 0x00000001;
                                         uint num = 0x00;
                                         for_write_data = true;
-                                        Set_Change_Binary(str_data, ref num, TmpAddr);
+                                        Set_Change_Binary(pasent_data, ref num, TmpAddr);
 
-                                        tmp_cnt = str_addr;
-                                        string start_str = Convert.ToString((long)tmp_cnt, D_CHANGE_HEX_VALUE);
-                                        start_addr = start_str;        //バイナリの先頭数値部分を変換して格納
+                                        start_addr = Convert.ToString(str_addr, D_CHANGE_HEX_VALUE);        //バイナリの先頭数値部分を変換して格納
                                         dat_length = "";
 
                                         dat_length = All_Length.Substring(0, D_REC_DATA_WR_ADDR_POS * 4);       //文字列切り取り処理
@@ -985,8 +968,6 @@ class HexFileConverter
                                         bw.Write(tmp);
 
                                         bw.Write(CRxNumber);           //バイナリに書き込む
-
-                                        Cut_Line(ref test_name, 0, D_REC_DATA_SEG_ADDR_POS);
 
                                         //---------------
                                         for_write_data = false;
@@ -1138,7 +1119,7 @@ class HexFileConverter
                 sTemp = data_record.Substring(2, 4);                    //アドレス
                 addr = Convert.ToUInt32(sTemp, D_CHANGE_HEX_VALUE);
                 // Example: g_offset 0x08000000 with "1230" gives 0x08001230.
-                addr += (uint)g_offset;
+                addr += g_offset;
 
 
 
@@ -1156,7 +1137,7 @@ class HexFileConverter
                 // i is a byte. The largest index reached is 8 + 2 * 64 = 136.
                 for (int j = 0; j < iTemp; j++)     //アドレスを１バイトずつ取る
                 {
-                    sTemp = data_record.Substring((int)i, 2);        //データがある部分から取っていく                
+                    sTemp = data_record.Substring(i, 2);        //データがある部分から取っていく                
                     iData[j] = (byte)Convert.ToUInt32(sTemp, D_CHANGE_HEX_VALUE);    //iDataに格納
                     i += 2;
                 }
@@ -1401,10 +1382,8 @@ class HexFileConverter
     private string UIntToStr(uint a)
     {
         // コンバート
-        string strReal_time = Convert.ToString(a, D_CHANGE_HEX_VALUE);
-
         // Lower-case hex without leading zeros, so 416 gives "1a0".
-        return strReal_time;
+        return Convert.ToString(a, D_CHANGE_HEX_VALUE);
 
     }
 

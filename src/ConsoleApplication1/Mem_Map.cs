@@ -258,7 +258,7 @@ namespace ConsoleApplication1
         ********************************************************************************/
         private UInt32 Cal1kSize(int mem_num)
         {
-            UInt32 size = (UInt32)g_mem_block[mem_num].stg_size;
+            UInt32 size = g_mem_block[mem_num].stg_size;
             UInt16 stg_size_1k = 0;
             UInt16 remainder = 0;
 
@@ -279,7 +279,7 @@ namespace ConsoleApplication1
                 g_mem_block[mem_num].stg_size_1k = stg_size_1k;
             }
 
-            return (UInt16)stg_size_1k;
+            return stg_size_1k;
         }
     }
 }

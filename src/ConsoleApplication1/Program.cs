@@ -36,13 +36,13 @@ namespace ConsoleApplication1
             foreach (string arg in args)
             {
                 
-                arg_copy += Convert.ToString(arg + " ");
+                arg_copy += arg + " ";
             }
 
             string file_name = arg_copy;
 
             folder_name = System.IO.Path.GetTempPath();
-            folder_name = @folder_name + "Zalnodor.KPT-100";
+            folder_name = folder_name + "Zalnodor.KPT-100";
 
             isDir = Directory.Exists(folder_name);
 
@@ -68,25 +68,25 @@ namespace ConsoleApplication1
                 {
                     Directory.CreateDirectory(folder_name);
                 }
-                catch (ArgumentException arg_ex)
+                catch (ArgumentException)
                 {
                     Console.Write("Can't open the firmware file.");
                     isDir = false;
                     return 0;
                 }
-                catch (PathTooLongException long_ex)
+                catch (PathTooLongException)
                 {
                     Console.Write("Can't open the firmware file.");
                     isDir = false;
                     return 0;
                 }
-                catch (UnauthorizedAccessException unocc_ex)
+                catch (UnauthorizedAccessException)
                 {
                     Console.Write("Can't open the firmware file.");
                     isDir = false;
                     return 0;
                 }
-                catch (DirectoryNotFoundException dir_ex)
+                catch (DirectoryNotFoundException)
                 {
                     Console.Write("Can't open the firmware file.");
                     isDir = false;
@@ -137,7 +137,7 @@ namespace ConsoleApplication1
                         // base folder, not to the existing subfolder.
                         folder_name = folder_name.Substring(0, cnt - 6);
                     }
-                    catch (System.ArgumentOutOfRangeException length_over)
+                    catch (System.ArgumentOutOfRangeException)
                     {
                         Console.Write("Can't open the firmware file.");
                         isDir = false;
