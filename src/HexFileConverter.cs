@@ -33,7 +33,7 @@ class HexFileConverter
     /// The first character of a line picks its handling. '!' and '%' lines are copied as text, ':'
     /// lines are HEX records, and any other line is treated as the closing line.
     /// </summary>
-    private const char D_HEX_MARK_PARCENT = '%';
+    private const char D_HEX_MARK_PERCENT = '%';
     private const char D_HEX_MARK_COMMENT = '!';
     private const char D_HEX_MARK_DATA = ':';
     /// <summary>
@@ -340,7 +340,7 @@ class HexFileConverter
                                 break;
                             }
                         //Iコマンド
-                        case D_HEX_MARK_PARCENT:
+                        case D_HEX_MARK_PERCENT:
                             {
                                 break;
                             }
@@ -348,7 +348,7 @@ class HexFileConverter
                         case D_HEX_MARK_DATA:
                             {
                                 int rec_type;
-                                string Addr;
+                                string block_length;
                                 int res;
                                 uint b_cnt;
 
@@ -375,14 +375,14 @@ class HexFileConverter
                                     // Gives lower-case hex without leading zeros. The loop pads it
                                     // to eight digits, and ConvertHexToBinary upper-cases the
                                     // whole string afterwards.
-                                    Addr = UIntToStr((uint)res);        //int型から文字列型変換
+                                    block_length = UIntToStr((uint)res);        //int型から文字列型変換
 
-                                    for (int i = Addr.Length; i < 8; i++)
+                                    for (int i = block_length.Length; i < 8; i++)
                                     {
-                                        Addr = "0" + Addr;              //int長さが足りなかったらサイズを足す
+                                        block_length = "0" + block_length;              //int長さが足りなかったらサイズを足す
                                     }
 
-                                    All_Length = All_Length + Addr + ";";
+                                    All_Length = All_Length + block_length + ";";
                                 }
                                 else
                                 {
@@ -394,9 +394,9 @@ class HexFileConverter
 
                                     for_write_data = false;
                                     sRead = sRead.Substring(1, D_REC_DATA_NUM_SIZE); //レコード長を切り取り
-                                    // int1 is the record length, so now_size grows by the same
-                                    // count as binary_block_size through b_cnt.
-                                    int int1 = Convert.ToInt32(sRead, D_CHANGE_HEX_VALUE);  //数値化
+                                    // now_size grows by the record length, the same count that
+                                    // binary_block_size gains through b_cnt.
+                                    int rec_length = Convert.ToInt32(sRead, D_CHANGE_HEX_VALUE);  //数値化
                                     b_cnt = 0x00000000;                 //変数初期化
 
                                     //今回書き込むサイズ
@@ -406,7 +406,7 @@ class HexFileConverter
                                     binary_block_size += b_cnt;
 
                                     //結果、サイズを変数に格納
-                                    Pic_Sum(ref now_size, (uint)int1);
+                                    Pic_Sum(ref now_size, (uint)rec_length);
 
                                     data_path = true;
 
@@ -473,14 +473,14 @@ class HexFileConverter
         byte[] END_stroke = { 0x20, 0x26 }; // " "/&"
         byte[] STROKE = { 0x23, 0x62, 0x69, 0x6E, 0x20, 0x24 };
         byte[] END2 = { 0x0d, 0x0a, 0x0d, 0x0a, 0x23, 0x65, 0x6E, 0x64, 0x0d, 0x0a };
-        byte[] o_byte = { 0x23, 0x45, 0x4F, 0x46 };
+        byte[] EOF = { 0x23, 0x45, 0x4F, 0x46 };
 
 
 
         // 返り値用変数の宣言
         string input_filename = "";
         string str_cutting = "";    //切り取り用変数
-        string pasent_data = "";    //データを変換時に利用するための変数
+        string record_data = "";    //データを変換時に利用するための変数
 
 
         //入力用のファイルと出力用のファイルのストリームの宣言
@@ -493,11 +493,11 @@ class HexFileConverter
 
         //汎用変数を宣言
         string str = "";                //ファイルから読み込んだデータを格納するための変数
-        int TmpAddr = 0x00;
+        int mem_mode = 0x00;
         uint iAddrNum = 0x00;
         int AddrSpaceFlag = 0x00;
         int AddrKey = 0x00;
-        string bit_ture = "0x00000001";
+        string bin_length = "0x00000001";
         string strTemp = "";
 
         //コマンド実行されたかどうかの判別
@@ -544,7 +544,7 @@ class HexFileConverter
         Check_Length(ref input_filename, ref All_Length);     //全体の長さを計る
         //アドレスサイズを大文字にする
         strTemp = "";
-        // Upper-cases every digit so each entry matches bit_ture, which is upper-cased the same
+        // Upper-cases every digit so each entry matches bin_length, which is upper-cased the same
         // way before the length comparison.
         for (int i = 0, j = All_Length.Length; i < j; i++)
         {
@@ -610,7 +610,7 @@ class HexFileConverter
 
                                 }
                             //Iコマンド
-                            case D_HEX_MARK_PARCENT:
+                            case D_HEX_MARK_PERCENT:
                                 {
                                     // After a record, a '%' line gets its own COMMAND prefix.
                                     // Right after another command line it is written bare. At the
@@ -661,7 +661,7 @@ class HexFileConverter
                                     // pass-one length, copied out of the memory map and written.
                                     if (data_end_record)
                                     {
-                                        TmpAddr = 0x00000001;
+                                        mem_mode = 0x00000001;
                                         int ct = 0x00000000;
                                         uint start = 0x00000000;
 
@@ -672,25 +672,25 @@ class HexFileConverter
                                         byte[] buffer = new byte[ct];
 
                                         //データサイズを打ち上げ
-                                        bit_ture = UIntToStr(all_bin);
+                                        bin_length = UIntToStr(all_bin);
 
                                         //アドレスの長さを８バイトにする
-                                        for (int i = bit_ture.Length; i < 8; i++)
+                                        for (int i = bin_length.Length; i < 8; i++)
                                         {
-                                            bit_ture = "0" + bit_ture;
+                                            bin_length = "0" + bin_length;
                                         }
 
                                         //大文字にする
                                         strTemp = "";
-                                        for (int i = 0, j = bit_ture.Length; i < j; i++)
+                                        for (int i = 0, j = bin_length.Length; i < j; i++)
                                         {
-                                            string str_char = bit_ture.Substring(i, 1);
+                                            string str_char = bin_length.Substring(i, 1);
                                             strTemp += SmallToBig(ref str_char);
                                         }
-                                        bit_ture = strTemp;
+                                        bin_length = strTemp;
 
                                         //サイズデータを照合
-                                        if (bit_ture != dat_length)
+                                        if (bin_length != dat_length)
                                         {
                                             // dat_length is the entry taken from All_Length when
                                             // this block's header was written. A mismatch ends the
@@ -698,7 +698,7 @@ class HexFileConverter
                                             Error_Check(ERR_LENGTH);
                                         }
 
-                                        Mem_Map g_mem_work = (Mem_Map)g_mem[TmpAddr];
+                                        Mem_Map g_mem_work = (Mem_Map)g_mem[mem_mode];
                                         // Copies ct bytes from offset 0 of the current block.
                                         g_mem_work.GetMemMapData(ref buffer, (int)start, ct, g_now_memmap_block);     //サイズごとにスタート位置を調整して
                                         bw.Write(buffer);
@@ -728,7 +728,7 @@ class HexFileConverter
                                             data_end_record = false;
                                         }
                                     }
-                                    pasent_data = str;
+                                    record_data = str;
                                     //同一処理
                                     if (pre_crnt_flg == 1)
                                     {
@@ -737,13 +737,13 @@ class HexFileConverter
                                         // incremented for it.
                                         if (rec_data_04_handle && for_write_data)
                                         {
-                                            TmpAddr = 0x00000001;
+                                            mem_mode = 0x00000001;
                                             iAddrNum = 0x00;
                                             for_write_data = true;
 
-                                            Set_Change_Binary(chk_data, ref iAddrNum, TmpAddr);
+                                            Set_Change_Binary(chk_data, ref iAddrNum, mem_mode);
 
-                                            Cut_Line(ref pasent_data, 0, D_REC_DATA_SEG_ADDR_POS);
+                                            Cut_Line(ref record_data, 0, D_REC_DATA_SEG_ADDR_POS);
                                             rec_data_04_handle = false;
 
                                             continue;
@@ -751,10 +751,10 @@ class HexFileConverter
 
                                         if (rec_data_04_handle && !for_write_data)
                                         {
-                                            TmpAddr = 0x00000001;
+                                            mem_mode = 0x00000001;
                                             iAddrNum = 0x00;
                                             for_write_data = true;
-                                            Set_Change_Binary(chk_data, ref iAddrNum, TmpAddr);
+                                            Set_Change_Binary(chk_data, ref iAddrNum, mem_mode);
                                             rec_data_04_handle = false;
                                         }
 
@@ -774,11 +774,11 @@ class HexFileConverter
                                         // block at address + g_offset.
                                         if (for_write_data)
                                         {
-                                            TmpAddr = 0x00000001;
+                                            mem_mode = 0x00000001;
                                             uint sum_num = 0x00000000;
-                                            Set_Change_Binary(pasent_data, ref sum_num, TmpAddr);
+                                            Set_Change_Binary(record_data, ref sum_num, mem_mode);
 
-                                            Cut_Line(ref pasent_data, 0, D_REC_DATA_SEG_ADDR_POS);
+                                            Cut_Line(ref record_data, 0, D_REC_DATA_SEG_ADDR_POS);
                                         }
 
                                     }
@@ -803,10 +803,10 @@ class HexFileConverter
                                             // Only the ':' is stripped. The checksum digits remain
                                             // but are never read, since Set_Change_Binary takes
                                             // just LL data bytes from position 8.
-                                            pasent_data = Cut_Line(ref str, 0, 1);
-                                            TmpAddr = 0x00000001;
+                                            record_data = Cut_Line(ref str, 0, 1);
+                                            mem_mode = 0x00000001;
                                             for_write_data = true;
-                                            Set_Change_Binary(pasent_data, ref iAddrNum, TmpAddr);
+                                            Set_Change_Binary(record_data, ref iAddrNum, mem_mode);
 
                                             start_addr = Convert.ToString(str_addr, D_CHANGE_HEX_VALUE);
                                             linear_flg = false;
@@ -902,18 +902,18 @@ class HexFileConverter
                                         // Set_Change_Binary with whatever for_write_data its type
                                         // set. The next line is then read here, stripped of ':'
                                         // and checksum, and stored as data.
-                                        TmpAddr = 0x00000001;
+                                        mem_mode = 0x00000001;
                                         iAddrNum = 0x00;
-                                        Set_Change_Binary(pasent_data, ref iAddrNum, TmpAddr);
+                                        Set_Change_Binary(record_data, ref iAddrNum, mem_mode);
 
                                         str = sr.ReadLine();
-                                        pasent_data = Cut_Line(ref str, 0, 1);
+                                        record_data = Cut_Line(ref str, 0, 1);
 
-                                        Cut_Line(ref pasent_data, pasent_data.Length - 2, 2);
-                                        TmpAddr = 0x00000001;
+                                        Cut_Line(ref record_data, record_data.Length - 2, 2);
+                                        mem_mode = 0x00000001;
                                         uint num = 0x00;
                                         for_write_data = true;
-                                        Set_Change_Binary(pasent_data, ref num, TmpAddr);
+                                        Set_Change_Binary(record_data, ref num, mem_mode);
 
                                         start_addr = Convert.ToString(str_addr, D_CHANGE_HEX_VALUE);        //バイナリの先頭数値部分を変換して格納
                                         dat_length = "";
@@ -990,7 +990,7 @@ class HexFileConverter
                                 {
                                     // ファイルを切る前にこれを実施
                                     var tmp = enc.GetBytes(str);
-                                    // This line ends the binary: END and o_byte follow, and bw is
+                                    // This line ends the binary: END and EOF follow, and bw is
                                     // closed, so nothing after it can be written.
                                     bw.Write(tmp);
                                     bw.Write(CR);
@@ -998,7 +998,7 @@ class HexFileConverter
 
                                     //表フォーマット
                                     bw.Write(END);
-                                    bw.Write(o_byte);
+                                    bw.Write(EOF);
                                     bw.Write(CR);
 
                                     //ファイルに書き込む

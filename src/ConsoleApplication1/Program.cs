@@ -23,7 +23,7 @@ namespace ConsoleApplication1
             int count = 47;
             int mem_size = 0;
 
-            HexFileConverter f1 = new HexFileConverter();
+            HexFileConverter converter = new HexFileConverter();
             Mem_Map mem_map = new Mem_Map(mem_size);
 
             string folder_name = "";
@@ -148,7 +148,7 @@ namespace ConsoleApplication1
 
             // Both values go by reference, so the folder path printed below is whatever
             // ConvertHexToBinary leaves in folder_name.
-            f1.ConvertHexToBinary(ref file_name, ref folder_name);
+            converter.ConvertHexToBinary(ref file_name, ref folder_name);
             file_name = "";
             mem_map.InitAllMemBlock();
 
