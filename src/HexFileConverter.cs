@@ -1312,38 +1312,6 @@ class HexFileConverter
     }
 
     //--------------
-    //16進文字を10進表記に変換するメソッド
-    private string BigToSmall(ref string a)
-    {
-
-        // Needs at least two characters. "0A".."0F" give "10".."15", and a leading '1' gives "16".
-        // Other input, such as "08", comes back unchanged.
-        char[] number = a.ToCharArray();
-
-        byte a_0 = Convert.ToByte(number[0]);
-        byte a_1 = Convert.ToByte(number[1]);
-
-        if (a_0 == 0x31)
-        {
-            a = "16";
-        }
-        else if (0x41 <= a_1)
-        {
-            switch (a_1)
-            {
-                case 0x41: a = "10"; break;
-                case 0x42: a = "11"; break;
-                case 0x43: a = "12"; break;
-                case 0x44: a = "13"; break;
-                case 0x45: a = "14"; break;
-                case 0x46: a = "15"; break;
-            }
-        }
-
-        return a;
-    }
-
-    //--------------
     //大文字化メソッド
     private string SmallToBig(ref string a)
     {
